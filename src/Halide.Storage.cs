@@ -42,7 +42,7 @@ public static class Storage
             // ignored
         }
         // The method has no real asynchronous work; this await only completes the task.
-        await Task.FromResult((dynamic?)null);
+        await Task.CompletedTask;
     }
 
     /// <summary>
