@@ -12,8 +12,8 @@ public static class Storage
     /// <returns></returns>
     public static async Task DirectoryPurge(string sourcePath)
     {
-        // Any failure while deleting is swallowed, so a partly purged folder gives no sign to the
-        // caller.
+        // Any failure while deleting reaches the caller, so a partly purged folder is not taken as
+        // purged.
         try
         {
             // An empty or missing path does nothing rather than throwing.
@@ -39,7 +39,7 @@ public static class Storage
         }
         catch
         {
-            // ignored
+            throw;
         }
         // The method has no real asynchronous work; this await only completes the task.
         await Task.CompletedTask;
@@ -56,8 +56,7 @@ public static class Storage
     /// <returns></returns>
     public static async Task DirectoryCopy(string sourcePath, string destPath, bool overwrite = true, List<string>? excludeFolders = null, List<string>? excludeFiles = null)
     {
-        // The not-found exception thrown below is caught here too, so a missing source silently
-        // copies nothing.
+        // The not-found exception thrown below, like any copy failure, reaches the caller.
         try
         {
             if (sourcePath != null && destPath != null && Strings.HasValue(sourcePath) && Strings.HasValue(destPath))
@@ -70,8 +69,7 @@ public static class Storage
                 var sourceDir = new DirectoryInfo(sourcePath);
                 if (!sourceDir.Exists)
                 {
-                    // This only exits the method through the catch below; the caller never
-                    // receives it.
+                    // The catch below passes this on to the caller.
                     throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourcePath);
                 }
 
@@ -116,7 +114,7 @@ public static class Storage
         }
         catch
         {
-            // ignored
+            throw;
         }
     }
     
@@ -138,7 +136,7 @@ public static class Storage
         if (path == null || Strings.IsEmpty(path))
             return string.Empty;
         // Both separator styles are unified so the split below treats "a\\b" and "a/b" alike.
-        path = path.Replace(Path.DirectorySeparatorChar, '/');
+        path = path.Replace('\\', '/');
         try
         {
             var webRoot = webHostEnvironment.WebRootPath;
@@ -436,7 +434,7 @@ public static class Storage
                 var sourceDir = new DirectoryInfo(sourcePath);
                 if (!sourceDir.Exists)
                 {
-                    // Caught below and only logged, so a missing source copies nothing.
+                    // Logged below and passed on to the caller.
                     throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourcePath);
                 }
 
@@ -475,8 +473,9 @@ public static class Storage
         }
         catch (Exception e)
         {
-            // Failures are logged only, so the copy may stop partway without the caller knowing.
+            // Failures are logged and passed on, so a copy that stops partway is not taken as done.
             Console.WriteLine(@"Halide.Storage.DirectoryGlobCopy => "+e.Message.Trim());
+            throw;
         }
     }
     

@@ -130,8 +130,7 @@ public class StorageTests : IDisposable
         Assert.True(File.Exists(Path.Combine(dst, "sub", "skip.txt")));
         Assert.True(File.Exists(Path.Combine(dst, "sub", "logs", "b.txt")));
 
-        await Storage.DirectoryCopy(Path.Combine(_root, "none"), Path.Combine(_root, "made"));
-        Assert.False(Directory.Exists(Path.Combine(_root, "made")));
+        await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Storage.DirectoryCopy(Path.Combine(_root, "none"), Path.Combine(_root, "made")));
     }
 
     [Fact]
@@ -148,6 +147,7 @@ public class StorageTests : IDisposable
         Assert.Equal(new[] { Path.Combine(dst, "a.md") }, Directory.GetFiles(dst));
         Assert.True(File.Exists(Path.Combine(dst, "sub", "deep", "b.md")));
         Assert.True(Directory.Exists(Path.Combine(dst, "empty")));
+        await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Storage.DirectoryGlobCopy(Path.Combine(_root, "none"), dst));
     }
 
     [Fact]
