@@ -149,7 +149,7 @@ public static class Storage
                 // Empty segments are dropped, so "/css//site.css" under root "R" becomes
                 // R/css/site.css and a leading slash cannot reset the path to a drive root.
                 paths.AddRange(path.Split('/', StringSplitOptions.RemoveEmptyEntries));
-                return Path.Combine(paths.ToArray() ?? Array.Empty<string>());
+                return Path.Combine(paths.ToArray());
             }
             return string.Empty;
         }
